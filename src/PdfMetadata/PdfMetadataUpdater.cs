@@ -6,7 +6,6 @@ using System.Text;
 using iTextSharp.text.pdf;
 using iTextSharp.text;
 using System.Windows.Forms;
-using Excel;
 using System.Text.RegularExpressions;
 using FreePDFMetadataEditor;
 
