@@ -446,9 +446,8 @@ namespace PdfMetadata
                         string ReplacementV = ReplaceProperties(CurrentValue, PatternName, ExpressionParameter1);
                         posCloseRegex += GeneralConstants.CustomAttributeSummarySeparator.Length;
 
-                        // When the closing separator is at or near the end of the string, the tail
-                        // is dropped instead of being copied.
-                        if (posCloseRegex + 1 < ParsedValueForOutput.Length - 1)
+                        // Any text after the closing separator is kept after the replacement.
+                        if (posCloseRegex < ParsedValueForOutput.Length)
                         {
                             ParsedValueForOutput = ParsedValueForOutput.Substring(0, posOpen) + ReplacementV + ParsedValueForOutput.Substring(posCloseRegex);
                         }
@@ -497,7 +496,7 @@ namespace PdfMetadata
                         string ReplacementV = ReplaceProperties(CurrentValue, PatternName, ExpressionParameter2);
                         posCloseRegex += GeneralConstants.CustomAttributeSummarySeparator.Length;
 
-                        if (posCloseRegex + 1 < ParsedValueForOutput.Length - 1)
+                        if (posCloseRegex < ParsedValueForOutput.Length)
                         {
                             ParsedValueForOutput = ParsedValueForOutput.Substring(0, posOpen) + ReplacementV + ParsedValueForOutput.Substring(posCloseRegex);
                         }
@@ -546,7 +545,7 @@ namespace PdfMetadata
                         string ReplacementV = ReplaceProperties(CurrentValue, PatternName, PatternPattern);
                         posCloseRegex += GeneralConstants.CustomAttributeSummarySeparator.Length;
 
-                        if (posCloseRegex + 1 < ParsedValueForOutput.Length - 1)
+                        if (posCloseRegex < ParsedValueForOutput.Length)
                         {
                             ParsedValueForOutput = ParsedValueForOutput.Substring(0, posOpen) + ReplacementV + ParsedValueForOutput.Substring(posCloseRegex);
                         }
@@ -580,10 +579,9 @@ namespace PdfMetadata
 
                     if (posClose < ParsedValueForOutput.Length - 1)
                     {
-                        // Text from the closing separator onwards is kept as is after the
-                        // formatted date. Any text in front of the trigger is kept by the
-                        // substring up to posOpen.
-                        sUTCCommand = ParsedValueForOutput.Substring(posClose, ParsedValueForOutput.Length - posClose);
+                        // Text after the closing separator is kept after the formatted date. Any
+                        // text in front of the trigger is kept by the substring up to posOpen.
+                        sUTCCommand = ParsedValueForOutput.Substring(posClose + GeneralConstants.CustomAttributeUTCSeparator.Length);
                     }
 
                     // The text between the trigger and the separator is a .NET DateTime format
@@ -630,7 +628,7 @@ namespace PdfMetadata
                         // The text between the group trigger and its separator names a group of
                         // the current match. An unknown name gives an empty value.
                         string ExpressionParameter1 = local_replacement.Substring(pos + GeneralConstants.CustomAttributeFindReplaceRegex.Length, posOpenValueEnd - pos - GeneralConstants.CustomAttributeFindReplaceRegex.Length);
-                        if (posOpenValueEnd + 1 < local_replacement.Length - 1)
+                        if (posOpenValueEnd + 1 < local_replacement.Length)
                         {
                             local_replacement = local_replacement.Substring(0, pos) + matchCol[i].Groups[ExpressionParameter1].Value + local_replacement.Substring(posOpenValueEnd + GeneralConstants.CustomAttributeFindReplaceRegexSeparator.Length);
                         }
