@@ -62,6 +62,7 @@ namespace FreePDFMetadataEditor
             dgvFiles.Location = new Point(10, 10);
             dgvFiles.Size = new Size(740, 170);
             dgvFiles.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill;
+            dgvFiles.AllowUserToAddRows = false;
             dgvFiles.DataSource = dtFiles;
 
             AddButton("Add files...", new Point(10, 186), btnAddFiles_Click);

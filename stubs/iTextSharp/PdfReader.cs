@@ -23,12 +23,27 @@ namespace iTextSharp.text.pdf
             inputStream.CopyTo(ms);
             ms.Position = 0;
             string sPassword = password == null ? null : Encoding.Default.GetString(password);
-            // A missing or wrong password, or a user password where the owner one is needed to
-            // modify the file, makes the provider abort and Open return null.
-            Document = PdfSharp.Pdf.IO.PdfReader.Open(ms, sPassword, PdfSharp.Pdf.IO.PdfDocumentOpenMode.Modify, args => args.Abort = true);
+            // PDFsharp asks the provider only for an encrypted file. A missing or wrong password, or
+            // a user password where the owner one is needed to modify the file, makes it abort and
+            // Open return null.
+            bool encrypted = false;
+            Document = PdfSharp.Pdf.IO.PdfReader.Open(ms, null, PdfSharp.Pdf.IO.PdfDocumentOpenMode.Modify, args =>
+            {
+                args.Abort = encrypted || sPassword == null;
+                args.Password = sPassword;
+                encrypted = true;
+            });
             if (Document == null)
             {
                 throw new BadPasswordException();
+            }
+
+            // PDFsharp saves without encryption; an encrypted file is saved encrypted again, with the
+            // password given as its user and owner password.
+            if (encrypted)
+            {
+                Document.SecuritySettings.UserPassword = sPassword;
+                Document.SecuritySettings.OwnerPassword = sPassword;
             }
         }
 

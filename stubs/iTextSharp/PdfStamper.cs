@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text;
 using PdfSharp.Pdf;
 
 namespace iTextSharp.text.pdf
@@ -11,6 +12,7 @@ namespace iTextSharp.text.pdf
     {
         private PdfReader reader;
         private Stream os;
+        private byte[] xmp;
 
         public PdfStamper(PdfReader reader, Stream os)
         {
@@ -44,20 +46,71 @@ namespace iTextSharp.text.pdf
         /// </summary>
         public byte[] XmpMetadata
         {
-            set
-            {
-                PdfDictionary metadata = new PdfDictionary(reader.Document);
-                metadata.Elements.SetName("/Type", "/Metadata");
-                metadata.Elements.SetName("/Subtype", "/XML");
-                metadata.CreateStream(value);
-                reader.Document.Internals.AddObject(metadata);
-                reader.Document.Internals.Catalog.Elements.SetReference("/Metadata", metadata);
-            }
+            set { xmp = value; }
         }
 
         public void Close()
         {
-            reader.Document.Save(os, false);
+            PdfDocument doc = reader.Document;
+            string info = "";
+            foreach (string key in doc.Info.Elements.Keys)
+            {
+                PdfItem item = doc.Info.Elements[key];
+                info += " " + PdfName(key.Substring(1)) + " " + (item is PdfName ? item.ToString() : PdfText(item is PdfString ? ((PdfString)item).Value : item.ToString()));
+            }
+
+            MemoryStream ms = new MemoryStream();
+            doc.Save(ms, false);
+            byte[] bytes = ms.ToArray();
+            string saved = Latin1.GetString(bytes);
+            int trailer = saved.LastIndexOf("trailer");
+            int startxref = saved.LastIndexOf("startxref");
+            string trailerDict = trailer < 0 ? "/Encrypt" : saved.Substring(trailer + 7, startxref - trailer - 7).Trim();
+
+            // PDFsharp writes Creator, Producer and its own XMP packet on every save. In a file that is
+            // not encrypted, an incremental update after its output puts back the Info as set here
+            // and the XMP packet given.
+            if (!trailerDict.Contains("/Encrypt"))
+            {
+                string update = "\n";
+                string xref = "xref\n" + doc.Info.Reference.ObjectNumber + " 1\n" + (bytes.Length + update.Length).ToString("D10") + " 00000 n\r\n";
+                update += doc.Info.Reference.ObjectNumber + " 0 obj\n<<" + info + " >>\nendobj\n";
+                if (xmp != null)
+                {
+                    int metadata = doc.Internals.Catalog.Elements.GetDictionary("/Metadata").Reference.ObjectNumber;
+                    xref += metadata + " 1\n" + (bytes.Length + update.Length).ToString("D10") + " 00000 n\r\n";
+                    update += metadata + " 0 obj\n<< /Type /Metadata /Subtype /XML /Length " + xmp.Length + " >>\nstream\n" + Latin1.GetString(xmp) + "\nendstream\nendobj\n";
+                }
+                string prev = saved.Substring(startxref + 9).Trim().Split('\r', '\n')[0];
+                update += xref + "trailer\n" + trailerDict.Insert(2, " /Prev " + prev) + "\nstartxref\n" + (bytes.Length + update.Length) + "\n%%EOF\n";
+                bytes = Latin1.GetBytes(saved + update);
+            }
+
+            os.Write(bytes, 0, bytes.Length);
+        }
+
+        private static readonly Encoding Latin1 = Encoding.GetEncoding(28591);
+
+        private static string PdfName(string name)
+        {
+            string escaped = "/";
+            foreach (byte b in Encoding.UTF8.GetBytes(name))
+            {
+                escaped += b > 32 && b < 127 && "()<>[]{}/%#".IndexOf((char)b) < 0 ? ((char)b).ToString() : "#" + b.ToString("X2");
+            }
+            return escaped;
+        }
+
+        private static string PdfText(string text)
+        {
+            foreach (char c in text)
+            {
+                if (c < 32 || c > 126)
+                {
+                    return "<FEFF" + BitConverter.ToString(Encoding.BigEndianUnicode.GetBytes(text)).Replace("-", "") + ">";
+                }
+            }
+            return "(" + text.Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)") + ")";
         }
     }
 

@@ -224,10 +224,10 @@ namespace FreePDFMetadataEditor.Tests
 
             using (PdfDocument doc = PdfReader.Open(Path.Combine(dir, "a_updated.pdf"), PdfDocumentOpenMode.Import))
             {
-                Assert.False(doc.Info.Elements.ContainsKey("/Title"));
-                Assert.False(doc.Info.Elements.ContainsKey("/Project"));
-                var xmp = doc.Internals.Catalog.Elements.GetDictionary("/Metadata");
-                Assert.Contains("<rdf:RDF", System.Text.Encoding.UTF8.GetString(xmp.Stream.Value));
+                Assert.Empty(doc.Info.Elements.Keys);
+                string xmp = System.Text.Encoding.UTF8.GetString(doc.Internals.Catalog.Elements.GetDictionary("/Metadata").Stream.Value);
+                Assert.Contains("<rdf:RDF", xmp);
+                Assert.DoesNotContain("Description", xmp);
             }
         }
 
@@ -244,6 +244,7 @@ namespace FreePDFMetadataEditor.Tests
 
             Assert.Equal("T", Info(Path.Combine(dir, "a_updated.pdf"), "pw").GetString("/Title"));
             Assert.Equal("T", Info(Path.Combine(dir, "b_updated.pdf"), "pw").GetString("/Title"));
+            Assert.Throws<PdfReaderException>(() => Info(Path.Combine(dir, "b_updated.pdf")));
         }
 
         [Fact]
