@@ -56,7 +56,7 @@ namespace iTextSharp.text.pdf
             foreach (string key in doc.Info.Elements.Keys)
             {
                 PdfItem item = doc.Info.Elements[key];
-                info += " " + PdfName(key.Substring(1)) + " " + (item is PdfName ? item.ToString() : PdfText(item is PdfString ? ((PdfString)item).Value : item.ToString()));
+                info += " " + PdfName(key.Substring(1)) + " " + (item is PdfSharp.Pdf.PdfName ? item.ToString() : PdfText(item is PdfString ? ((PdfString)item).Value : item.ToString()));
             }
 
             MemoryStream ms = new MemoryStream();

@@ -163,11 +163,14 @@ namespace FreePDFMetadataEditor.Tests
         {
             main.AddFile(MakePdf("a.pdf"), "");
             main.dtcustom.Rows.Add("Project", "Apollo");
+            main.dtcustom.Rows.Add("Team (new)", "Ünits");
             main.dtcustom.Rows.Add(" ", "skipped");
 
             Assert.Equal("", Update());
 
-            Assert.Equal("Apollo", Info(Path.Combine(dir, "a_updated.pdf")).GetString("/Project"));
+            var info = Info(Path.Combine(dir, "a_updated.pdf"));
+            Assert.Equal("Apollo", info.GetString("/Project"));
+            Assert.Equal("Ünits", info.GetString("/Team (new)"));
         }
 
         [Fact]
