@@ -65,12 +65,12 @@ namespace iTextSharp.text.pdf
             string saved = Latin1.GetString(bytes);
             int trailer = saved.LastIndexOf("trailer");
             int startxref = saved.LastIndexOf("startxref");
-            string trailerDict = trailer < 0 ? "/Encrypt" : saved.Substring(trailer + 7, startxref - trailer - 7).Trim();
+            string trailerDict = trailer < 0 ? "" : saved.Substring(trailer + 7, startxref - trailer - 7).Trim();
 
             // PDFsharp writes Creator, Producer and its own XMP packet on every save. In a file that is
-            // not encrypted, an incremental update after its output puts back the Info as set here
-            // and the XMP packet given.
-            if (!trailerDict.Contains("/Encrypt"))
+            // not encrypted and ends in a plain trailer, an incremental update after its output puts
+            // back the Info as set here and the XMP packet given.
+            if (trailer >= 0 && !trailerDict.Contains("/Encrypt"))
             {
                 string update = "\n";
                 string xref = "xref\n" + doc.Info.Reference.ObjectNumber + " 1\n" + (bytes.Length + update.Length).ToString("D10") + " 00000 n\r\n";
