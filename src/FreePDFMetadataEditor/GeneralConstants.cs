@@ -14,6 +14,7 @@ namespace FreePDFMetadataEditor
         public const string PDFMetadataEditorObjectCreator = "Creator";
         public const string PDFMetadataEditorObjectKeywords = "Keywords";
         public const string PDFMetadataEditorObjectCreationDate = "CreationDate";
+        public const string PDFMetadataEditorObjectModificationDate = "ModDate";
         public const string PDFMetadataEditorObjectTitle = "Title";
         public const string PDFMetadataEditorObjectSubject = "Subject";
 

@@ -238,7 +238,7 @@ namespace PdfMetadata
                     }
                     if (frmMain.Instance.chkModificationDate.Checked)
                     {
-                        info.Add(PdfName.MODDATE.ToString(), new PdfDate(frmMain.Instance.dpModificationDate.Value).ToString());
+                        info.Add(GeneralConstants.PDFMetadataEditorObjectModificationDate, new PdfDate(frmMain.Instance.dpModificationDate.Value).ToString());
                     }
                     if (frmMain.Instance.chkCreationDate.Checked)
                     {

@@ -1,4 +1,4 @@
-// Stand-in for iTextSharp 5's PdfStamper, PdfDate and PdfName (not served here): only the members
+// Stand-in for iTextSharp 5's PdfStamper and PdfDate (not served here): only the members
 // this program calls, handing the PDF work on to PDFsharp.
 using System;
 using System.Collections.Generic;
@@ -131,23 +131,6 @@ namespace iTextSharp.text.pdf
             TimeSpan offset = TimeZoneInfo.Local.GetUtcOffset(date);
             string zone = offset == TimeSpan.Zero ? "Z" : (offset < TimeSpan.Zero ? "-" : "+") + offset.ToString("hh\\'mm\\'");
             return "D:" + date.ToString("yyyyMMddHHmmss") + zone;
-        }
-    }
-
-    public class PdfName
-    {
-        public static readonly PdfName MODDATE = new PdfName("ModDate");
-
-        private string name;
-
-        public PdfName(string name)
-        {
-            this.name = name;
-        }
-
-        public override string ToString()
-        {
-            return name;
         }
     }
 }
