@@ -41,9 +41,10 @@ namespace FreePDFMetadataEditor
                         string name = "";
                         try
                         {
+                            int place = 0;
                             if (line.StartsWith("\""))
                             {
-                                int place = line.IndexOf("\"", 1);
+                                place = line.IndexOf("\"", 1);
                                 if (place > 0)
                                 {
                                     // Without a closing quote, the path stays the whole line.
@@ -52,15 +53,16 @@ namespace FreePDFMetadataEditor
                             }
                             else if (line.StartsWith("'"))
                             {
-                                int place = line.IndexOf("'", 1);
+                                place = line.IndexOf("'", 1);
                                 if (place > 0)
                                 {
                                     path = line.Substring(1, place - 1);
                                 }
                             }
-                            // The name is everything after the first comma anywhere in the line.
-                            // For a quoted path, the path comes only from the quotes.
-                            int split = line.IndexOf(",");
+                            // The name is everything after the first comma, for a quoted path the
+                            // first one after its closing quote. A quoted path comes only from the
+                            // quotes.
+                            int split = line.IndexOf(",", Math.Max(place, 0));
                             if (split > 0)
                             {
                                 name = line.Substring(split + 1);
@@ -89,32 +91,42 @@ namespace FreePDFMetadataEditor
                         }
 
                         line = path;
-                        // GetFullPath resolves relative entries against the current directory, so
-                        // it is pointed at the list's folder first; the finally block restores the
-                        // old one.
-                        Environment.CurrentDirectory = Path.GetDirectoryName(listfilepath);
-                        line = Path.GetFullPath(line);
-
-                        if (File.Exists(line))
+                        try
                         {
-                            if (Path.GetExtension(line).ToLower() == ".pdf")
+                            // GetFullPath resolves relative entries against the current directory,
+                            // so it is pointed at the list's folder first; the finally block
+                            // restores the old one.
+                            Environment.CurrentDirectory = Path.GetDirectoryName(listfilepath);
+                            line = Path.GetFullPath(line);
+
+                            if (File.Exists(line))
                             {
-                                frmMain.Instance.AddFile(line, name);
+                                if (Path.GetExtension(line).ToLower() == ".pdf")
+                                {
+                                    frmMain.Instance.AddFile(line, name);
+                                }
+                                else
+                                {
+                                    SilentAddErr += (Resources.HLP_FileNonPDF + "\n")
+                                        + line + "\n\n";
+                                }
+                            }
+                            else if (Directory.Exists(line))
+                            {
+                                frmMain.Instance.AddFolder(line, name);
                             }
                             else
                             {
-                                SilentAddErr += (Resources.HLP_FileNonPDF + "\n")
+                                SilentAddErr += (Resources.HLP_FileOnlySupportPDF + "\n")
                                     + line + "\n\n";
                             }
                         }
-                        else if (Directory.Exists(line))
+                        catch (Exception ex)
                         {
-                            frmMain.Instance.AddFolder(line, name);
-                        }
-                        else
-                        {
-                            SilentAddErr += (Resources.HLP_FileOnlySupportPDF + "\n")
-                                + line + "\n\n";
+                            // A line that is no valid path, or a file that cannot be added, is
+                            // reported and the list goes on with its next line.
+                            SilentAddErr += (Resources.HLP_ErrorAnalyzing + "\n")
+                                + line + "\n" + ex.Message + "\n\n";
                         }
                     }
                 }

@@ -115,16 +115,19 @@ namespace FreePDFMetadataEditor.Tests
             string a = MakePdf("a.pdf");
             string b = MakePdf("b.pdf");
             string c = MakePdf(Path.Combine("folder", "c.pdf"));
+            string d = MakePdf(Path.Combine("x,y", "d.pdf"));
             File.WriteAllText(Path.Combine(dir, "notes.txt"), "x");
             string list = Path.Combine(dir, "list.txt");
-            File.WriteAllLines(list, new[] { "# a comment", "", "\"a.pdf\"", "'b.pdf',\"secret\"", "folder", "notes.txt", "missing.pdf" });
+            File.WriteAllLines(list, new[] { "# a comment", "", "\"a.pdf\"", "'b.pdf',\"secret\"", "\"x,y/d.pdf\",pw", "\"\"", "folder", "notes.txt", "missing.pdf" });
 
             ImportListHelper.SilentAddErr = "";
             ImportListHelper.ImportList(list);
 
-            Assert.Equal(new[] { a, b, c }, main.dtFiles.Rows.Cast<System.Data.DataRow>().Select(r => r[0]));
+            Assert.Equal(new[] { a, b, d, c }, main.dtFiles.Rows.Cast<System.Data.DataRow>().Select(r => r[0]));
             Assert.Equal("secret", main.dtFiles.Rows[1][GeneralConstants.DataTableFileListColumn2Name]);
-            Assert.Equal(Path.Combine(dir, "folder"), main.dtFiles.Rows[2][GeneralConstants.DataTableFileListColumn3Name]);
+            Assert.Equal("pw", main.dtFiles.Rows[2][GeneralConstants.DataTableFileListColumn2Name]);
+            Assert.Equal(Path.Combine(dir, "folder"), main.dtFiles.Rows[3][GeneralConstants.DataTableFileListColumn3Name]);
+            Assert.Contains(PDFMetadataEditor.Resources.HLP_ErrorAnalyzing, ImportListHelper.SilentAddErr);
             Assert.Contains(PDFMetadataEditor.Resources.HLP_FileNonPDF + "\n" + Path.Combine(dir, "notes.txt"), ImportListHelper.SilentAddErr);
             Assert.Contains(PDFMetadataEditor.Resources.HLP_FileOnlySupportPDF + "\n" + Path.Combine(dir, "missing.pdf"), ImportListHelper.SilentAddErr);
             ImportListHelper.SilentAddErr = "";
