@@ -332,7 +332,8 @@ namespace PdfMetadata
                             string BackupFile = Path.Combine(Path.GetDirectoryName(sFinalFile), Path.GetFileNameWithoutExtension(sFinalFile) + GeneralConstants.DefaultBackupFileSuffix);
                             // The original is moved to the backup name, or deleted, before the
                             // temp file takes its name, since File.Move does not overwrite an
-                            // existing file.
+                            // existing file. A backup from an earlier run gives way to it.
+                            File.Delete(BackupFile);
                             File.Move(sFinalFile, BackupFile);
                         }
                         else

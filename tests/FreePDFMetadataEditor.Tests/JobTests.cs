@@ -212,6 +212,8 @@ namespace FreePDFMetadataEditor.Tests
             Assert.Equal("", Update());
             Assert.Equal("T", Info(a).GetString("/Title"));
             Assert.Equal("Old title", Info(Path.Combine(dir, "a_backup.pdf")).GetString("/Title"));
+            Assert.Equal("", Update());
+            Assert.Equal("T", Info(Path.Combine(dir, "a_backup.pdf")).GetString("/Title"));
 
             main.dtFiles.Clear();
             main.AddFolder(MakePdf(Path.Combine("src", "sub", "b.pdf")).Replace(Path.Combine("sub", "b.pdf"), ""), "");
