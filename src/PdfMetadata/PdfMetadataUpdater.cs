@@ -56,10 +56,10 @@ namespace PdfMetadata
                     // temp suffix in place of its extension.
                     TargetFile = Path.Combine(TargetFolder, Path.GetFileNameWithoutExtension(InputFile) + GeneralConstants.DefaultTempFileSuffix);
                 }
-                else if (frmMain.Instance.cmbOutputDir.Text.ToString().StartsWith(MessageFormatter.GetControlValue(GeneralConstants.RadiobuttonFolderHierarchyTextValue) + "->"))
+                else if (frmMain.Instance.cmbOutputDir.Text.StartsWith(MessageFormatter.GetControlValue(GeneralConstants.RadiobuttonFolderHierarchyTextValue) + "->"))
                 {
                     int removeLength = (MessageFormatter.GetControlValue(GeneralConstants.RadiobuttonFolderHierarchyTextValue) + "->").Length;
-                    string folderHierarchy = frmMain.Instance.cmbOutputDir.Text.ToString().Substring(removeLength);
+                    string folderHierarchy = frmMain.Instance.cmbOutputDir.Text.Substring(removeLength);
 
                     // The hierarchy text after "->" is a subfolder path created beside each input
                     // file. The file keeps its own name there.
@@ -87,7 +87,7 @@ namespace PdfMetadata
                         // Create new folder path
                         if (!Directory.Exists(Path.GetDirectoryName(TargetFile)))
                         {
-                            DirectoryInfo dInfo = Directory.CreateDirectory(Path.GetDirectoryName(TargetFile));
+                            Directory.CreateDirectory(Path.GetDirectoryName(TargetFile));
                         }
                     }
                     else
@@ -131,7 +131,7 @@ namespace PdfMetadata
                 {
                     try
                     {
-                        DirectoryInfo dInfo = Directory.CreateDirectory(Path.GetDirectoryName(TargetFile));
+                        Directory.CreateDirectory(Path.GetDirectoryName(TargetFile));
                     }
                     catch (Exception ex)
                     {
@@ -165,7 +165,7 @@ namespace PdfMetadata
 
                                 break;
                             }
-                            catch (iTextSharp.text.pdf.BadPasswordException)
+                            catch (BadPasswordException)
                             {
                                 // The failed reader and its stream are closed before retrying, so
                                 // the next pass opens a fresh stream on the same file.
@@ -308,7 +308,7 @@ namespace PdfMetadata
                                 stamper.XmpMetadata = msXMP.ToArray();
                             }
                         }
-                        else if (!XMPMode)
+                        else
                         {
                             if (info.Count > 0)
                             {
@@ -388,9 +388,8 @@ namespace PdfMetadata
             string FileNameWithExtension = Path.GetFileName(InputFile);
             string FileNameOnly = Path.GetFileNameWithoutExtension(InputFile);
             string FolderName = Path.GetFileName(Path.GetDirectoryName(InputFile));
-            string FullFileNameWithFullPath = InputFile;
             string PageFolderPath = Path.GetDirectoryName(InputFile);
-            System.IO.FileInfo fileInformation = new System.IO.FileInfo(InputFile);
+            FileInfo fileInformation = new FileInfo(InputFile);
             string ParsedValueForOutput = ParsingValue;
 
             // Preliminary Fixed Attribute Replacement
@@ -408,7 +407,7 @@ namespace PdfMetadata
                                                        .Replace(GeneralConstants.CustomAttributeFileLastModifiedDate, fileInformation.LastWriteTime.ToString())
                                                        .Replace(GeneralConstants.CustomAttributeFilePathWithoutFileName, PageFolderPath)
                                                        .Replace(GeneralConstants.CustomAttributeFolderName, FolderName)
-                                                       .Replace(GeneralConstants.CustomAttributeFileName, FullFileNameWithFullPath)
+                                                       .Replace(GeneralConstants.CustomAttributeFileName, InputFile)
                                                        .Replace(GeneralConstants.CustomAttributeFileNameNoExtension, FileNameOnly)
                                                        .Replace(GeneralConstants.CustomAttributeFileNameWithExtension, FileNameWithExtension)
                                                        .Replace(GeneralConstants.CustomAttributePdfObjectPrevious, CurrentValue);
@@ -541,9 +540,7 @@ namespace PdfMetadata
                         string ExpressionParameter2 = ParsedValueForOutput.Substring(posOpenRegex, posCloseRegex - posOpenRegex);
                         // Both the pattern and the replacement are used exactly as written, with
                         // no unescaping.
-                        string PatternName = ExpressionParameter1;
-                        string PatternPattern = ExpressionParameter2;
-                        string ReplacementV = ReplaceProperties(CurrentValue, PatternName, PatternPattern);
+                        string ReplacementV = ReplaceProperties(CurrentValue, ExpressionParameter1, ExpressionParameter2);
                         posCloseRegex += GeneralConstants.CustomAttributeSummarySeparator.Length;
 
                         if (posCloseRegex < ParsedValueForOutput.Length)
