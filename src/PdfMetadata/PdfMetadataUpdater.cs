@@ -414,7 +414,7 @@ namespace PdfMetadata
 
             // Parsing of variable patterns
 
-            // B. Replace
+            // Replace
             int pos = 0;
             while (true)
             {
@@ -466,7 +466,7 @@ namespace PdfMetadata
                 }
             }
 
-            // C. Replace (unescaped pattern with further escape replacements)
+            // Replace (unescaped pattern with further escape replacements)
             pos = 0;
             while (true)
             {
@@ -515,7 +515,7 @@ namespace PdfMetadata
                 }
             }
 
-            // D. Replace (pattern used as written)
+            // Replace (pattern used as written)
             pos = 0;
             while (true)
             {
@@ -562,7 +562,7 @@ namespace PdfMetadata
                 }
             }
 
-            // E. Formatted current date
+            // Formatted current date
             while (true)
             {
                 // Substring of Index
