@@ -427,10 +427,10 @@ namespace PdfMetadata
                     int posOpen = pos;
                     pos += GeneralConstants.CustomAttributeReplace.Length;
                     int posClose = ParsedValueForOutput.IndexOf(GeneralConstants.CustomAttributeSummarySeparator, pos + 1);
-                    // FormerProperty is the regex between the trigger and the next summary
+                    // PatternText is the regex between the trigger and the next summary
                     // separator. It is unescaped before use, while its replacement text is used as
                     // typed.
-                    string FormerProperty = ParsedValueForOutput.Substring(pos, posClose - pos);
+                    string PatternText = ParsedValueForOutput.Substring(pos, posClose - pos);
 
                     // Substring of Index
                     int posOpenRegex = ParsedValueForOutput.IndexOf(GeneralConstants.CustomAttributeValueSeparator, posClose);
@@ -441,9 +441,9 @@ namespace PdfMetadata
                     if (posOpenRegex >= 0)
                     {
                         posOpenRegex += GeneralConstants.CustomAttributeValueSeparator.Length;
-                        string ExpressionParameter1 = ParsedValueForOutput.Substring(posOpenRegex, posCloseRegex - posOpenRegex);
-                        string PatternName = Utilities.UnescapeString(FormerProperty);
-                        string ReplacementV = ReplaceProperties(CurrentValue, PatternName, ExpressionParameter1);
+                        string ReplacementText = ParsedValueForOutput.Substring(posOpenRegex, posCloseRegex - posOpenRegex);
+                        string Pattern = Utilities.UnescapeString(PatternText);
+                        string ReplacementV = ReplaceMatches(CurrentValue, Pattern, ReplacementText);
                         posCloseRegex += GeneralConstants.CustomAttributeSummarySeparator.Length;
 
                         // Any text after the closing separator is kept after the replacement.
@@ -479,7 +479,7 @@ namespace PdfMetadata
                     int posOpen = pos;
                     pos += GeneralConstants.CustomAttributeReplaceNoUnesc.Length;
                     int posClose = ParsedValueForOutput.IndexOf(GeneralConstants.CustomAttributeSummarySeparator, pos + 1);
-                    string ExpressionParameter1 = ParsedValueForOutput.Substring(pos, posClose - pos);
+                    string PatternText = ParsedValueForOutput.Substring(pos, posClose - pos);
 
                     // Substring of Index
                     int posOpenRegex = ParsedValueForOutput.IndexOf(GeneralConstants.CustomAttributeValueSeparator, posClose);
@@ -488,12 +488,12 @@ namespace PdfMetadata
                     if (posOpenRegex >= 0)
                     {
                         posOpenRegex += GeneralConstants.CustomAttributeValueSeparator.Length;
-                        string ExpressionParameter2 = ParsedValueForOutput.Substring(posOpenRegex, posCloseRegex - posOpenRegex);
-                        string PatternName = Utilities.UnescapeString(ExpressionParameter1);
+                        string ReplacementText = ParsedValueForOutput.Substring(posOpenRegex, posCloseRegex - posOpenRegex);
+                        string Pattern = Utilities.UnescapeString(PatternText);
                         // After unescaping, two more fixed substitutions are applied to the
                         // pattern. This is the only difference from the block above.
-                        PatternName = PatternName.Replace(GeneralConstants.CustomDoubleBackslashOldValue, GeneralConstants.CustomDoubleBackslashNewValue).Replace(GeneralConstants.CustomSecondEscapeOldValue, GeneralConstants.CustomSecondEscapeNewValue);
-                        string ReplacementV = ReplaceProperties(CurrentValue, PatternName, ExpressionParameter2);
+                        Pattern = Pattern.Replace(GeneralConstants.CustomDoubleBackslashOldValue, GeneralConstants.CustomDoubleBackslashNewValue).Replace(GeneralConstants.CustomSecondEscapeOldValue, GeneralConstants.CustomSecondEscapeNewValue);
+                        string ReplacementV = ReplaceMatches(CurrentValue, Pattern, ReplacementText);
                         posCloseRegex += GeneralConstants.CustomAttributeSummarySeparator.Length;
 
                         if (posCloseRegex < ParsedValueForOutput.Length)
@@ -528,7 +528,7 @@ namespace PdfMetadata
                     int posOpen = pos;
                     pos += GeneralConstants.CustomAttributeReplaceNoUnescNoRep.Length;
                     int posClose = ParsedValueForOutput.IndexOf(GeneralConstants.CustomAttributeSummarySeparator, pos + 1);
-                    string ExpressionParameter1 = ParsedValueForOutput.Substring(pos, posClose - pos);
+                    string PatternText = ParsedValueForOutput.Substring(pos, posClose - pos);
 
                     // Substring of Index
                     int posOpenRegex = ParsedValueForOutput.IndexOf(GeneralConstants.CustomAttributeValueSeparator, posClose);
@@ -537,10 +537,10 @@ namespace PdfMetadata
                     if (posOpenRegex >= 0)
                     {
                         posOpenRegex += GeneralConstants.CustomAttributeValueSeparator.Length;
-                        string ExpressionParameter2 = ParsedValueForOutput.Substring(posOpenRegex, posCloseRegex - posOpenRegex);
+                        string ReplacementText = ParsedValueForOutput.Substring(posOpenRegex, posCloseRegex - posOpenRegex);
                         // Both the pattern and the replacement are used exactly as written, with
                         // no unescaping.
-                        string ReplacementV = ReplaceProperties(CurrentValue, ExpressionParameter1, ExpressionParameter2);
+                        string ReplacementV = ReplaceMatches(CurrentValue, PatternText, ReplacementText);
                         posCloseRegex += GeneralConstants.CustomAttributeSummarySeparator.Length;
 
                         if (posCloseRegex < ParsedValueForOutput.Length)
@@ -599,7 +599,7 @@ namespace PdfMetadata
         /// Replaces each regex match in original with replacement. Inside replacement, named group
         /// references are filled from that match.
         /// </summary>
-        private static string ReplaceProperties(string original, string pattern, string replacement)
+        private static string ReplaceMatches(string original, string pattern, string replacement)
         {
             // The pattern is built fresh on every call. An invalid pattern throws, and the file is
             // then reported through UpdatePdfMetadata's catch.
@@ -625,19 +625,19 @@ namespace PdfMetadata
                         int posOpenValueEnd = local_replacement.IndexOf(GeneralConstants.CustomAttributeFindReplaceRegexSeparator, pos + 1);
                         // The text between the group trigger and its separator names a group of
                         // the current match. An unknown name gives an empty value.
-                        string ExpressionParameter1 = local_replacement.Substring(pos + GeneralConstants.CustomAttributeFindReplaceRegex.Length, posOpenValueEnd - pos - GeneralConstants.CustomAttributeFindReplaceRegex.Length);
+                        string GroupName = local_replacement.Substring(pos + GeneralConstants.CustomAttributeFindReplaceRegex.Length, posOpenValueEnd - pos - GeneralConstants.CustomAttributeFindReplaceRegex.Length);
                         if (posOpenValueEnd + 1 < local_replacement.Length)
                         {
-                            local_replacement = local_replacement.Substring(0, pos) + matchCol[i].Groups[ExpressionParameter1].Value + local_replacement.Substring(posOpenValueEnd + GeneralConstants.CustomAttributeFindReplaceRegexSeparator.Length);
+                            local_replacement = local_replacement.Substring(0, pos) + matchCol[i].Groups[GroupName].Value + local_replacement.Substring(posOpenValueEnd + GeneralConstants.CustomAttributeFindReplaceRegexSeparator.Length);
                         }
                         else
                         {
-                            local_replacement = local_replacement.Substring(0, pos) + matchCol[i].Groups[ExpressionParameter1].Value;
+                            local_replacement = local_replacement.Substring(0, pos) + matchCol[i].Groups[GroupName].Value;
                         }
 
                         // Moving pos past the inserted group value stops a value that itself
                         // contains the trigger from being expanded.
-                        pos = pos + matchCol[i].Groups[ExpressionParameter1].Value.Length;
+                        pos = pos + matchCol[i].Groups[GroupName].Value.Length;
                     }
                     else
                     {
