@@ -72,7 +72,7 @@ namespace FreePDFMetadataEditor
         public const string CustomSecondEscapeNewValue = @"\.";
 
         // [DateFormat:FORMAT]
-        public const string CustomAttributeFileNameUTC = "[DateFormat:";
-        public const string CustomAttributeUTCSeparator = "]";
+        public const string CustomAttributeDateFormat = "[DateFormat:";
+        public const string CustomAttributeDateFormatSeparator = "]";
     }
 }

@@ -388,7 +388,7 @@ namespace PdfMetadata
             string FileNameWithExtension = Path.GetFileName(InputFile);
             string FileNameOnly = Path.GetFileNameWithoutExtension(InputFile);
             string FolderName = Path.GetFileName(Path.GetDirectoryName(InputFile));
-            string PageFolderPath = Path.GetDirectoryName(InputFile);
+            string FolderPath = Path.GetDirectoryName(InputFile);
             FileInfo fileInformation = new FileInfo(InputFile);
             string ParsedValueForOutput = ParsingValue;
 
@@ -405,7 +405,7 @@ namespace PdfMetadata
                                                        .Replace(GeneralConstants.CustomAttributeFileLastAccessDate, fileInformation.LastAccessTime.ToString())
                                                        .Replace(GeneralConstants.CustomAttributeFileCreationDate, fileInformation.CreationTime.ToString())
                                                        .Replace(GeneralConstants.CustomAttributeFileLastModifiedDate, fileInformation.LastWriteTime.ToString())
-                                                       .Replace(GeneralConstants.CustomAttributeFilePathWithoutFileName, PageFolderPath)
+                                                       .Replace(GeneralConstants.CustomAttributeFilePathWithoutFileName, FolderPath)
                                                        .Replace(GeneralConstants.CustomAttributeFolderName, FolderName)
                                                        .Replace(GeneralConstants.CustomAttributeFileName, InputFile)
                                                        .Replace(GeneralConstants.CustomAttributeFileNameNoExtension, FileNameOnly)
@@ -566,25 +566,25 @@ namespace PdfMetadata
             while (true)
             {
                 // Substring of Index
-                int posOpen = ParsedValueForOutput.IndexOf(GeneralConstants.CustomAttributeFileNameUTC);
+                int posOpen = ParsedValueForOutput.IndexOf(GeneralConstants.CustomAttributeDateFormat);
 
                 if (posOpen >= 0)
                 {
-                    int posOpenCloseFinal = posOpen + GeneralConstants.CustomAttributeFileNameUTC.Length;
-                    int posClose = ParsedValueForOutput.IndexOf(GeneralConstants.CustomAttributeUTCSeparator, posOpenCloseFinal);
-                    string ParsingValue2 = ParsedValueForOutput.Substring(posOpenCloseFinal, posClose - posOpenCloseFinal);
-                    string sUTCCommand = "";
+                    int posFormatStart = posOpen + GeneralConstants.CustomAttributeDateFormat.Length;
+                    int posClose = ParsedValueForOutput.IndexOf(GeneralConstants.CustomAttributeDateFormatSeparator, posFormatStart);
+                    string DateFormat = ParsedValueForOutput.Substring(posFormatStart, posClose - posFormatStart);
+                    string sTextAfter = "";
 
                     if (posClose < ParsedValueForOutput.Length - 1)
                     {
                         // Text after the closing separator is kept after the formatted date. Any
                         // text in front of the trigger is kept by the substring up to posOpen.
-                        sUTCCommand = ParsedValueForOutput.Substring(posClose + GeneralConstants.CustomAttributeUTCSeparator.Length);
+                        sTextAfter = ParsedValueForOutput.Substring(posClose + GeneralConstants.CustomAttributeDateFormatSeparator.Length);
                     }
 
                     // The text between the trigger and the separator is a .NET DateTime format
                     // string. For example, "yyyy-MM-dd" gives the current date in that form.
-                    ParsedValueForOutput = ParsedValueForOutput.Substring(0, posOpen) + dtNow.ToString(ParsingValue2) + sUTCCommand;
+                    ParsedValueForOutput = ParsedValueForOutput.Substring(0, posOpen) + dtNow.ToString(DateFormat) + sTextAfter;
                 }
                 else
                 {
